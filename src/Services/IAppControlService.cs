@@ -1,0 +1,6 @@
+namespace DalteVia.Services;
+
+public interface IAppControlService
+{
+    void CloseApplication();
+}
