@@ -33,7 +33,6 @@ public sealed class ImageSyncService
         {
             var settings = await _settingsService.LoadAsync();
             var remoteImages = await _ftpImageService.ListImagesAsync(settings, cancellationToken);
-            Directory.CreateDirectory(SlideshowService.ImageCacheDirectory);
 
             var downloaded = 0;
             foreach (var image in remoteImages)
