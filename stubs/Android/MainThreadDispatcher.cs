@@ -2,8 +2,6 @@
 // net10.0 none is registered and a changed bound value throws, so the device stand-in and the tests
 // call DispatcherProvider.SetCurrent(new MainThreadDispatcherProvider()). One lock stands for the
 // main thread: dispatched work runs under it, one piece at a time.
-using Microsoft.Maui.Dispatching;
-
 namespace Microsoft.Maui.Dispatching;
 
 public sealed class MainThreadDispatcherProvider : IDispatcherProvider

@@ -35,7 +35,7 @@ while (Console.ReadLine() is { } line && line.Trim() != "quit")
 
 void Touch(string line)
 {
-    var page = ((NavigationPage)((Window)window).Page!).CurrentPage;
+    var page = TopPage();
     var parts = line.Split(' ', 2);
     if (parts[0] == "swipe" && parts.Length == 2 && Enum.TryParse<SwipeDirection>(parts[1], true, out var direction))
     {
@@ -95,12 +95,11 @@ async Task ShowScreenAsync()
     dispatcher.Dispatch(Draw);
 }
 
-bool IsBusy() => ((NavigationPage)((Window)window).Page!).CurrentPage
-    .GetVisualTreeDescendants().OfType<ActivityIndicator>().Any(indicator => indicator.IsRunning && IsShown(indicator));
+bool IsBusy() => TopPage().GetVisualTreeDescendants().OfType<ActivityIndicator>().Any(indicator => indicator.IsRunning && IsShown(indicator));
 
 void Draw()
 {
-    var page = ((NavigationPage)((Window)window).Page!).CurrentPage;
+    var page = TopPage();
     touchable.Clear();
     Console.WriteLine($"==== {page.Title}{(activity.IsInLockTaskMode ? " (locked mode)" : "")} ====");
     foreach (var element in page.GetVisualTreeDescendants().OfType<VisualElement>().Where(IsShown))
@@ -125,6 +124,8 @@ void Draw()
 
     Console.Write("> ");
 }
+
+Page TopPage() => ((NavigationPage)((Window)window).Page!).CurrentPage;
 
 string Touchable(VisualElement element, string text)
 {
