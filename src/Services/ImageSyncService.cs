@@ -54,24 +54,21 @@ public sealed class ImageSyncService
             }
 
             var remoteNames = remoteImages.Select(image => image.FileName).ToHashSet(StringComparer.Ordinal);
-            var deleted = 0;
-            foreach (var localPath in await _slideshowService.GetLocalImagesAsync())
+            var cached = await _slideshowService.GetLocalImagesAsync();
+            var stale = cached.Where(path => !remoteNames.Contains(Path.GetFileName(path))).ToList();
+            foreach (var path in stale)
             {
-                if (!remoteNames.Contains(Path.GetFileName(localPath)))
-                {
-                    File.Delete(localPath);
-                    deleted++;
-                }
+                File.Delete(path);
             }
 
-            _logger.LogInformation("Sync completed: {Downloaded} downloaded, {Deleted} deleted", downloaded, deleted);
+            _logger.LogInformation("Sync completed: {Downloaded} downloaded, {Deleted} deleted", downloaded, stale.Count);
             return new ImageSyncResult
             {
                 Success = true,
                 Message = "Immagini aggiornate.",
                 Downloaded = downloaded,
-                Deleted = deleted,
-                LocalImagePaths = await _slideshowService.GetLocalImagesAsync()
+                Deleted = stale.Count,
+                LocalImagePaths = cached.Except(stale).ToList()
             };
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
