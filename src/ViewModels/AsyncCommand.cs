@@ -22,9 +22,7 @@ public sealed class AsyncCommand : ICommand
     /// While an execution is in flight the command reports itself disabled, so a second tap is
     /// ignored rather than starting an overlapping run.
     /// </summary>
-    public bool CanExecute(object? parameter) => !_isRunning
-        ? _canExecute?.Invoke() ?? true
-        : false;
+    public bool CanExecute(object? parameter) => !_isRunning && (_canExecute?.Invoke() ?? true);
 
     /// <summary>
     /// Exceptions from the delegate escape this async void method; callers wrap their work in their
